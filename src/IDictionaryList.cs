@@ -10,4 +10,15 @@ namespace PeldaDex.Common
         /// </summary>
         IEnumerable<KeyValuePair<object, IEnumerable>> Entries { get; }
     }
+
+    /// <summary>
+    /// What a DictionaryList adds to a dictionary of lists: adding one value under a key, and
+    /// reading a key's values without adding the key.
+    /// </summary>
+    public interface IDictionaryList<K, V>
+    {
+        void Add(K key, V value);
+
+        IEnumerable<V> GetValueOrEmpty(K key);
+    }
 }

@@ -49,7 +49,7 @@ namespace PeldaDex.Common
             using (FileStream input = File.OpenRead(oldFile), output = File.OpenRead(newFile))
 
             // Output (patch)
-            using (FileStream patch = File.OpenWrite(patchFile))
+            using (FileStream patch = File.Open(patchFile, FileMode.Create))
             {
                 // Write header
                 patch.Write(Encoding.ASCII.GetBytes(
@@ -204,7 +204,7 @@ namespace PeldaDex.Common
                 // NOTE: The logging for this assumes that the record will always be smaller
                 // than 32-bits. I think thats a fairly safe assumption, but its a bit nasty
                 // if it isn't.
-                if (record.Type == BmDiffReader.ChunkType.RAW)
+                if (record.Type == BmDiffRecordType.Raw)
                 {
                     // RAW record, just write bytes to output
                     Log.Write(LogLevel.Debug, "{0:x8} RAW  {1:x8}", outputLen, record.Length);

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using PeldaDex.Common.Diagnostics;
-using PeldaDex.Common.Progress;
+using CancelContext = PeldaDex.Common.Progress.CancelContext;
 
 namespace PeldaDex.Common
 {

@@ -54,6 +54,9 @@ namespace PeldaDex.Common
                             }
                             catch (Exception ex)
                             {
+                                // Attached here, on the throwing thread, before the exception is
+                                // handed to the waiting one.
+                                LogExceptionDecorator.Attach(ex);
                                 this.thrownException = ex;
                             }
 
@@ -154,9 +157,8 @@ namespace PeldaDex.Common
                 // if the thread raised an exception, re-raise it on this thread.
                 if (this.thrownException != null)
                 {
-                    LogExceptionDecorator.Attach(this.thrownException);
-                    // Throwing the stored exception again resets its stack trace. The decorator is
-                    // attached first.
+                    // Throwing the stored exception again resets its stack trace. The decorator
+                    // attached on the worker thread keeps the trace from there.
                     throw this.thrownException;
                 }
 
