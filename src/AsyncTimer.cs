@@ -69,10 +69,11 @@ namespace PeldaDex.Common {
 
     protected void ChangeTimerInterval(int delay, int interval) {
       // While a stop is pending or complete, interval changes are ignored, so a finishing run
-      // cannot restart a disposed timer.
+      // cannot restart a disposed timer. Interval is set first, so a run that the change starts
+      // at once reads the new one.
       if (state == ThreadState.Running) {
-        this.timer.Change(delay, interval);
         this.Interval = interval;
+        this.timer.Change(delay, interval);
       }
     }
 

@@ -15,11 +15,13 @@ namespace PeldaDex.Common {
 
     public BackOffAsyncTimer(int delay, int interval, int multiplier, int maxInterval, int fudgeFactorPercent,
       CommonTypes.Action action, Action<Exception> exceptionDelegate)
-      : base(delay, interval, action, exceptionDelegate) {
+      : base(System.Threading.Timeout.Infinite, interval, action, exceptionDelegate) {
       this.multiplier = multiplier;
       this.maxInterval = maxInterval;
       // The percentage is clamped to the range 0 to 100.
       this.fudgeFactorPercent = Math.Min(Math.Max(0, fudgeFactorPercent), 100);
+      // The timer is started only now, so its first run sees the fields above.
+      ChangeTimerInterval(delay, interval);
     }
 
     public BackOffAsyncTimer(int interval, int multiplier,

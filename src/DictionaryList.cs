@@ -46,11 +46,8 @@ namespace PeldaDex.Common {
       get { return dict.Keys; }
     }
 
-    /// <summary>
-    /// Remove(key) and Clear do not call CheckForReadOnly, so they still work while ReadOnly is
-    /// set.
-    /// </summary>
     public bool Remove(K key) {
+      CheckForReadOnly();
       return dict.Remove(key);
     }
 
@@ -98,6 +95,7 @@ namespace PeldaDex.Common {
     }
 
     public void Clear() {
+      CheckForReadOnly();
       dict.Clear();
     }
 
@@ -117,7 +115,7 @@ namespace PeldaDex.Common {
     }
 
     public bool IsReadOnly {
-      get { return false; }
+      get { return readOnly; }
     }
 
     public bool Remove(KeyValuePair<K, List<V>> item) {

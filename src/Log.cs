@@ -34,6 +34,7 @@ namespace PeldaDex.Common {
       }
     }
     private static LogWindow window;
+    private static readonly object windowLock = new object();
 
     /// <summary>
     /// Trace to stdout
@@ -328,10 +329,12 @@ namespace PeldaDex.Common {
     #region LogWindow
 
     private static LogWindow GetLogWindow() {
-      if (window == null) {
-        window = new LogWindow();
+      lock (windowLock) {
+        if (window == null) {
+          window = new LogWindow();
+        }
+        return window;
       }
-      return window;
     }
 
     #endregion

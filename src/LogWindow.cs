@@ -46,6 +46,8 @@ namespace PeldaDex.Common
                     lock (logBuffer)
                     {
                         contents = logBuffer.ToString();
+                        // Cleared with the copy, so a line written after it is shown next tick.
+                        updated = false;
                     }
 
                     // Replaces the whole text on each refresh, so the cost grows with the size of
@@ -63,8 +65,6 @@ namespace PeldaDex.Common
                     {
                         this.Visible = true;
                     }
-
-                    updated = false;
                 }
             }
             catch // We cannot write the logs anyway so do nothing

@@ -41,13 +41,15 @@ namespace PeldaDex.Common
             var root = GetHiveRoot(hive);
 
             // create subkey
-            var key = root.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            if (key == null)
-                throw new ApplicationException(
-                    String.Format("Could not create registry key {0}", keyName));
+            using (var key = root.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree))
+            {
+                if (key == null)
+                    throw new ApplicationException(
+                        String.Format("Could not create registry key {0}", keyName));
 
-            // Write it
-            key.SetValue(valueName, value);
+                // Write it
+                key.SetValue(valueName, value);
+            }
         }
 
         public static object GetValue(RegistryHive hive, string keyName, string valueName)
@@ -61,21 +63,22 @@ namespace PeldaDex.Common
             var root = GetHiveRoot(hive);
 
             // fetch subkey
-            var key = root.OpenSubKey(keyName);
-
-            // Only in a 64-bit process does a missing key trigger a retry in the 32-bit registry
-            // view.
-            if (try32BitHive && key == null && Utilities.ApplicationBitness == 64)
+            using (var key = root.OpenSubKey(keyName))
             {
-                // on a 64bit application, try to retrieve from Wow6432Node
-                // this is useful only when the application checking the registry keys
-                // is an add-in running inside a 32bit oofice application
-                // using 32bit application to open the registry key wont return the 64bit keys.
-                // asking for 32 bit keys using the 64 bit application will get the value we need.
-                return Win32Registry.GetValue
-                    (hive, keyName, valueName, Win32Registry.RegWow64Options.KEY_WOW64_32KEY);
+                // Only in a 64-bit process does a missing key trigger a retry in the 32-bit
+                // registry view.
+                if (try32BitHive && key == null && Utilities.ApplicationBitness == 64)
+                {
+                    // on a 64bit application, try to retrieve from Wow6432Node
+                    // this is useful only when the application checking the registry keys
+                    // is an add-in running inside a 32bit oofice application
+                    // using 32bit application to open the registry key wont return the 64bit keys.
+                    // asking for 32 bit keys using the 64 bit application will get the value we need.
+                    return Win32Registry.GetValue
+                        (hive, keyName, valueName, Win32Registry.RegWow64Options.KEY_WOW64_32KEY);
+                }
+                else return (key != null) ? key.GetValue(valueName, null) : null;
             }
-            else return (key != null) ? key.GetValue(valueName, null) : null;
         }
 
         private static RegistryKey GetHiveRoot(RegistryHive hive)

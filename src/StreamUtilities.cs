@@ -29,13 +29,13 @@ namespace PeldaDex.Common
         {
             Utilities.ThrowIfNull(source, "source");
             Utilities.ThrowIfNull(target, "target");
-            // Read before the copy starts, so the source must support Length; a non-seekable
-            // stream throws here before anything is written.
-            long length = source.Length;
-
             using (source)
             using (target)
             {
+                // Read before the copy starts, so the source must support Length; a non-seekable
+                // stream throws here before anything is written, and both streams are disposed.
+                long length = source.Length;
+
                 byte[] buffer = new byte[4096];
 
                 int read;

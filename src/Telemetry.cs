@@ -178,6 +178,7 @@ namespace PeldaDex.Common
                     ProtoBufTextFormatter.ToString(message));
             });
 
+            long bufferedLength = 0;
             if (Enabled)
             {
                 lock (lockObject)
@@ -188,12 +189,14 @@ namespace PeldaDex.Common
                         byte[] body = stream.ToArray();
                         recordWriter.Write(body, 0, body.Length);
                     }
+                    bufferedLength = memStream.Length;
                 }
             }
 
-            // The length is read outside the lock, so several background flushes can be queued for
-            // one full buffer. Each later flush may find an empty buffer and append nothing.
-            if (Enabled && memStream.Length >= CacheSizeLimit)
+            // The length is read under the lock, but the flush is queued outside it, so several
+            // background flushes can be queued for one full buffer. Each later flush may find an
+            // empty buffer and append nothing.
+            if (Enabled && bufferedLength >= CacheSizeLimit)
             {
                 PeldaDex.Common.ThreadOperations.RunMethodAsync((CommonTypes.Action)delegate
                 {

@@ -41,8 +41,8 @@ namespace PeldaDex.Common
             public AsyncMethodHandle(CommonTypes.Func<T> doWorkDelegate)
             {
                 // The thread is started before the handle is registered. A quick worker can
-                // therefore call Unregister first, and Register then adds a handle that is already
-                // complete.
+                // therefore call Unregister first, so a handle that is already complete is
+                // unregistered again after Register.
                 this.thread = new Thread(
                     delegate()
                     {
@@ -59,13 +59,16 @@ namespace PeldaDex.Common
                                 LogExceptionDecorator.Attach(ex);
                                 this.thrownException = ex;
                             }
-
-                            // isComplete is set only after the result or exception has been
-                            // stored, so a waiter that wakes up reads final values.
-                            lock (this.monitor)
+                            finally
                             {
-                                this.isComplete = true;
-                                Monitor.PulseAll(this.monitor);
+                                // isComplete is set only after the result or exception has been
+                                // stored, so a waiter that wakes up reads final values. Being in a
+                                // finally block, it is set on Abort too.
+                                lock (this.monitor)
+                                {
+                                    this.isComplete = true;
+                                    Monitor.PulseAll(this.monitor);
+                                }
                             }
 
                             ThreadOperations.Unregister(this);
@@ -73,6 +76,10 @@ namespace PeldaDex.Common
                     });
                 this.thread.Start();
                 ThreadOperations.Register(this);
+                if (this.isComplete)
+                {
+                    ThreadOperations.Unregister(this);
+                }
                 // startTime is set after the thread starts, so the timeout in WaitForReturn is
                 // measured from about the start of the work, not from the call to WaitForReturn.
                 this.startTime = DateTime.Now;
@@ -145,7 +152,7 @@ namespace PeldaDex.Common
                         {
                             // The remaining time is recalculated on each pass, so a spurious
                             // wake-up does not extend the deadline.
-                            Monitor.Wait(this.monitor, timeoutExpiration.Value - DateTime.Now);
+                            Monitor.Wait(this.monitor, new TimeSpan(Math.Max(0, (timeoutExpiration.Value - DateTime.Now).Ticks)));
                         }
                         else
                         {
@@ -349,10 +356,9 @@ namespace PeldaDex.Common
                 });
             };
 
-            worker.RunWorkerAsync();
-            // Registered only after it has started, so the same race described for
-            // AsyncMethodHandle applies here.
+            // Registered before it starts, so its completion cannot unregister it first.
             ThreadOperations.Register(worker);
+            worker.RunWorkerAsync();
         }
 
         /// <summary>
@@ -628,8 +634,8 @@ namespace PeldaDex.Common
                         }
                     }
 
-                    // Runs up to 501 passes, each pumping messages once without sleeping. This is
-                    // a bounded number of passes, not a fixed length of time.
+                    // Runs up to 501 passes, each pumping messages once and then sleeping 2 ms,
+                    // so the work is given about a second to stop.
                     for (int iterations = 0; iterations <= 500; iterations++)
                     {
                         List<IStoppable> newList = new List<IStoppable>();
@@ -650,6 +656,7 @@ namespace PeldaDex.Common
                         {
                             break;
                         }
+                        Thread.Sleep(2);
                     }
                 }
                 // After this, Register stops every new item, until ResetRunningState is called.
@@ -661,14 +668,15 @@ namespace PeldaDex.Common
         {
             System.Threading.Timer timer = null;
             // This is a one-shot timer. The local reference keeps it reachable in the closure
-            // until it fires and disposes itself. The action runs on a thread-pool thread, and its
-            // exceptions are swallowed.
+            // until it fires and disposes itself. It is started only once the local is assigned.
+            // The action runs on a thread-pool thread, and its exceptions are swallowed.
             timer = new System.Threading.Timer(
                 delegate(object o)
                 {
                     ExceptionUtilities.Eat(action);
                     timer.Dispose();
-                }, null, delayMillis, System.Threading.Timeout.Infinite);
+                }, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+            timer.Change(delayMillis, System.Threading.Timeout.Infinite);
         }
 
 

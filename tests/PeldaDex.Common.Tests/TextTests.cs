@@ -65,8 +65,8 @@ namespace PeldaDex.Common.Tests
 
             lists.ReadOnly = true;
             Assert.Throws<InvalidOperationException>(() => lists.Add("c", 4));
-            Assert.True(lists.Remove("a"));
-            Assert.Equal(new[] { "b" }, lists.Keys);
+            Assert.Throws<InvalidOperationException>(() => lists.Remove("a"));
+            Assert.Equal(new[] { "a", "b" }, lists.Keys);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -26,7 +28,30 @@ namespace PeldaDex.Common.Tests
 
             var slow = ThreadOperations.RunMethodAsync(() => { Thread.Sleep(2000); return 1; });
             Assert.Throws<TimeoutException>(() => slow.WaitForReturn(100));
+            var waiter = ThreadOperations.RunMethodAsync(() => slow.WaitForReturn());
+            Thread.Sleep(100);
             slow.Stop();
+            Assert.IsType<ThreadAbortException>(Record.Exception(() => waiter.WaitForReturn(5000)));
+        }
+
+        [Fact]
+        public void FinishedWorkLeavesTheRegisteredList()
+        {
+            var registered = (List<IStoppable>)typeof(ThreadOperations).GetField("threads", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Func<int> count = () => { lock (registered) return registered.Count; };
+            int before = count();
+
+            for (int i = 0; i < 200; i++)
+            {
+                ThreadOperations.RunMethodAsync(() => i).WaitForReturn();
+            }
+
+            DateTime end = DateTime.Now.AddSeconds(5);
+            while (count() != before && DateTime.Now < end)
+            {
+                Thread.Sleep(10);
+            }
+            Assert.Equal(before, count());
         }
 
         [Fact]
@@ -140,6 +165,23 @@ namespace PeldaDex.Common.Tests
             finally
             {
                 timer.Stop();
+            }
+
+            // Timers that start at once have their multiplier from their first run.
+            var started = new List<BackOffAsyncTimer>();
+            try
+            {
+                for (int i = 0; i < 50; i++)
+                {
+                    started.Add(new BackOffAsyncTimer(60000, 2, 480000, 0, () => { }, null));
+                    Thread.Sleep(10);
+                }
+                PumpUntil(() => started.TrueForAll(t => t.Interval != 60000));
+                Assert.All(started, t => Assert.Equal(120000, t.Interval));
+            }
+            finally
+            {
+                started.ForEach(t => t.Stop());
             }
         }
     }
