@@ -46,12 +46,7 @@ namespace PeldaDex.Common.Tests
                 ThreadOperations.RunMethodAsync(() => i).WaitForReturn();
             }
 
-            DateTime end = DateTime.Now.AddSeconds(5);
-            while (count() != before && DateTime.Now < end)
-            {
-                Thread.Sleep(10);
-            }
-            Assert.Equal(before, count());
+            PumpUntil(() => count() == before);
         }
 
         [Fact]
