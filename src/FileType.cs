@@ -1,6 +1,3 @@
-using System.ComponentModel.Design.Serialization;
-using CloudConnectTelemetry.Office;
-
 namespace PeldaDex.Common
 {
     /// <summary>

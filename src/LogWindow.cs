@@ -2,8 +2,6 @@ using System;
 using System.Threading;
 using System.IO;
 using System.Text;
-using System.Drawing;
-using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace PeldaDex.Common

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using System.IO.Compression;
 
 using PeldaDex.Common.Diff;
-using System.Diagnostics;
 
 namespace PeldaDex.Common
 {

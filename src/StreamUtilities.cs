@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 
-using PeldaDex.Common.Diagnostics;
 using CancelContext = PeldaDex.Common.Progress.CancelContext;
 
 namespace PeldaDex.Common

@@ -1,12 +1,8 @@
 using System;
 
-using CommonTypes=PeldaDex.Common.CommonTypes;
-
 using System.IO;
 
-using PeldaDex.Common.Diagnostics;
 using PeldaDex.Common.IO;
-using System.Windows.Forms;
 
 using CloudConnectTelemetry.Office;
 using ProtoBuf;

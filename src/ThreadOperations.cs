@@ -4,11 +4,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
 
-// these namespace aliases are here to avoid conflicts between stuff like
-// System.Threading.Timer and System.Timers.Timer.
-using WinFormsTimer = System.Windows.Forms.Timer;
-using CommonTypes = PeldaDex.Common.CommonTypes;
-
 namespace PeldaDex.Common
 {
     /// <summary>

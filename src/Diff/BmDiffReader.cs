@@ -1,5 +1,4 @@
 using PeldaDex.Common.IO;
-using System;
 using System.IO;
 namespace PeldaDex.Common.Diff {
     public class BmDiffReader {

@@ -1,6 +1,4 @@
-using System.Security.Cryptography;
 using System.Collections.Generic;
-
 
 namespace PeldaDex.Common.Diff
 {

@@ -1,8 +1,3 @@
-using ProtoBuf;
-using System.Security.Cryptography;
-using System.Timers;
-using Timer = System.Timers.Timer;
-
 namespace PeldaDex.Common.Entities
 {
     public enum ReportType
