@@ -102,8 +102,7 @@ namespace PeldaDex.Common {
     public bool Contains(KeyValuePair<K, List<V>> item) {
       // This compares list references, not list contents. A different list holding equal items
       // returns false.
-      bool didContain = dict.ContainsKey(item.Key) && (object)dict[item.Key] == (object)item.Value;
-      return didContain;
+      return dict.ContainsKey(item.Key) && dict[item.Key] == item.Value;
     }
 
     public void CopyTo(KeyValuePair<K, List<V>>[] array, int arrayIndex) {

@@ -194,7 +194,7 @@ namespace PeldaDex.Common
             // empty buffer and append nothing.
             if (Enabled && bufferedLength >= CacheSizeLimit)
             {
-                PeldaDex.Common.ThreadOperations.RunMethodAsync((CommonTypes.Action)delegate
+                ThreadOperations.RunMethodAsync(delegate
                 {
                     WriteToDisk(false);
                 });
