@@ -27,7 +27,7 @@ namespace PeldaDex.Common.Exceptions
         {
             // Resource key for a generic message. Subclasses override it to give a specific
             // message, with LocalArgs as the format arguments.
-            get { return "NotificationInternalControl_ExceptionUnknown"; }
+            get { return SR.NotificationInternalControl_ExceptionUnknown; }
         }
 
         public virtual object[] LocalArgs
