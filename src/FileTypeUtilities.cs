@@ -177,9 +177,9 @@ namespace PeldaDex.Common
     /// </summary>
     public class ContentTypeAttribute : Attribute
     {
-        public ContentTypeAttribute(string conentType)
+        public ContentTypeAttribute(string contentType)
         {
-            ContentType = conentType;
+            ContentType = contentType;
         }
 
         public string ContentType { get; private set; }

@@ -22,7 +22,7 @@ namespace PeldaDex.Common
         private const string HeaderUncompressed = "GBDIFF50";
         private const string HeaderCompressed = "GBDIFF5z";
 
-        private static readonly QuickDiff<byte> D = new QuickDiff<byte>();
+        private static readonly QuickDiff<byte> ByteDiff = new QuickDiff<byte>();
 
         private bool compressionEnabled = true;
         
@@ -75,8 +75,8 @@ namespace PeldaDex.Common
                 // WindowSize determines the size of the blocks we look for. The smaller
                 // the file, the smaller this should be for higher diff ratio. Too small
                 // of a WindowSize and the performance slows to a crawl.
-                var matches = D.ConsolidateMatches(
-                    D.FindMatches(a, b, value => value, (b1, b2) => b1 == b2, WindowSize, cancel));
+                var matches = ByteDiff.ConsolidateMatches(
+                    ByteDiff.FindMatches(a, b, value => value, (b1, b2) => b1 == b2, WindowSize, cancel));
 
                 // Create the diff
                 this.Diff(matches, output, writable, writer, progress, cancel);

@@ -52,10 +52,10 @@ namespace PeldaDex.Common {
       // A separate copy is made because ModifyString makes MeasureText write the ellipsis into the
       // string's own buffer. Without it, the caller's string, or a shared interned one, would be
       // changed.
-      string pather = string.Copy(path);
-      TextRenderer.MeasureText(pather, font, new Size(width, 0),
+      string truncatedPath = string.Copy(path);
+      TextRenderer.MeasureText(truncatedPath, font, new Size(width, 0),
                                TextFormatFlags.PathEllipsis | TextFormatFlags.ModifyString);
-      return pather;
+      return truncatedPath;
     }
   }
 }

@@ -125,22 +125,22 @@ namespace PeldaDex.Common {
 
     private static UIntPtr GetKey(RegistryHive root, string keyName, RegistryRights rights,
                                   RegWow64Options wowOptions) {
-      UIntPtr nkey = UIntPtr.Zero;
-      UIntPtr resultKey = UIntPtr.Zero;
+      UIntPtr openedKey = UIntPtr.Zero;
+      UIntPtr rootKey = UIntPtr.Zero;
 
       switch (root) {
         case RegistryHive.CurrentUser:
-          resultKey = HKEY_CURRENT_USER;
+          rootKey = HKEY_CURRENT_USER;
           break;
         case RegistryHive.LocalMachine:
-          resultKey = HKEY_LOCAL_MACHINE;
+          rootKey = HKEY_LOCAL_MACHINE;
           break;
         default:
           throw new ArgumentException(string.Format("No mapping for root {0}", root));
       }
 
-      if (RegOpenKeyEx(resultKey, keyName, 0, (int)wowOptions | (int)rights, out nkey) == 0) {
-        return nkey;
+      if (RegOpenKeyEx(rootKey, keyName, 0, (int)wowOptions | (int)rights, out openedKey) == 0) {
+        return openedKey;
       } else {
         return UIntPtr.Zero;
       }
