@@ -17,8 +17,8 @@ namespace PeldaDex.Common
 
         public StoppableBackgroundWorker()
         {
-            // These properties hide the base members; ThreadOperations reads results from the
-            // event arguments instead.
+            // BackgroundWorker has no members of these names, and nothing reads them:
+            // ThreadOperations reads results from the event arguments.
             this.Result = null;
             this.Error = null;
         }
